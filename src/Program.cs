@@ -83,7 +83,7 @@ namespace CpNwFile
                     // The file keeps only its own name, whatever subfolder it came from. This
                     // relies on strTarget ending in "\". For example, "c:\Source\a\x.txt" with
                     // target "c:\Target\" becomes "c:\Target\x.txt".
-                    strTTargetFile = strTarget + strTSourceFile.Substring(strTSourceFile.LastIndexOf("\\") + 1);
+                    strTTargetFile = strTarget + Path.GetFileName(strTSourceFile);
 
                     Console.WriteLine("Attempting to Copy [" + strTSourceFile + "] to [" + strTTargetFile + "]");
 

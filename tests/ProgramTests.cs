@@ -24,6 +24,22 @@ namespace CpNwFile.Tests
         }
 
 
+        // Writes a file under the test folder with the given write time
+        string Put(string strRelative, byte[] arrBytes, DateTime dt)
+        {
+            string strFile = Path.Combine(strRoot, strRelative);
+            Directory.CreateDirectory(Path.GetDirectoryName(strFile));
+            File.WriteAllBytes(strFile, arrBytes);
+            File.SetLastWriteTime(strFile, dt);
+            return strFile;
+        }
+
+        static int Count(string strOutput, string strLine)
+        {
+            return strOutput.Split(strLine).Length - 1;
+        }
+
+
         static string Run(params string[] args)
         {
             // tests/bin/<Configuration>/net10.0 -> src/bin/<Configuration>/net48
@@ -72,6 +88,63 @@ namespace CpNwFile.Tests
             Assert.Contains("FATAL ERROR:", strOutput);
             Assert.DoesNotContain("Searching", strOutput);
             Assert.Empty(Directory.GetFiles(strTarget));
+        }
+
+
+        [Fact]
+        public void NewestByDateIsCopiedOverReadOnlyTarget()
+        {
+            Put("s/a/x.txt", new byte[] { 1 }, new DateTime(2020, 1, 1));
+            Put("s/b/x.txt", new byte[] { 2 }, new DateTime(2021, 1, 1));
+            string strFile = Put("t/x.txt", new byte[] { 3 }, new DateTime(2022, 1, 1));
+            File.SetAttributes(strFile, FileAttributes.ReadOnly);
+
+            string strOutput = Run(strSource + "\\*.txt", strTarget);
+
+            Assert.Contains("Successful", strOutput);
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(strFile));
+        }
+
+        [Fact]
+        public void VersionSwitchCopiesHighestVersion()
+        {
+            // 1.0.0.0 with the newer date, 2.9.3 with the older one
+            Put("s/a/lib.dll", File.ReadAllBytes(typeof(ProgramTests).Assembly.Location), new DateTime(2021, 1, 1));
+            byte[] arrHigher = File.ReadAllBytes(typeof(Assert).Assembly.Location);
+            Put("s/b/lib.dll", arrHigher, new DateTime(2020, 1, 1));
+
+            string strOutput = Run(strSource + "\\lib.dll", strTarget, "/V");
+
+            Assert.Contains("Successful", strOutput);
+            Assert.Equal(arrHigher, File.ReadAllBytes(Path.Combine(strTarget, "lib.dll")));
+        }
+
+        [Fact]
+        public void BackupSwitchKeepsNewerTarget()
+        {
+            Put("s/a/x.txt", new byte[] { 1 }, new DateTime(2020, 1, 1));
+            Put("s/b/x.txt", new byte[] { 2 }, new DateTime(2021, 1, 1));
+            string strFile = Put("t/x.txt", new byte[] { 3 }, new DateTime(2022, 1, 1));
+
+            string strOutput = Run(strSource + "\\*.txt", strTarget, "/b");
+
+            Assert.Equal(2, Count(strOutput, "File Skipped due to target having newer Date (/B switch)"));
+            Assert.Equal(new byte[] { 3 }, File.ReadAllBytes(strFile));
+        }
+
+        [Fact]
+        public void BackupVersionSwitchesKeepEqualOrHigherVersion()
+        {
+            // the target is older by date, but no match has a higher version
+            byte[] arrVersion = File.ReadAllBytes(typeof(Assert).Assembly.Location);
+            Put("s/a/lib.dll", File.ReadAllBytes(typeof(ProgramTests).Assembly.Location), new DateTime(2021, 1, 1));
+            Put("s/b/lib.dll", arrVersion, new DateTime(2021, 1, 1));
+            string strFile = Put("t/lib.dll", arrVersion, new DateTime(2020, 1, 1));
+
+            string strOutput = Run(strSource + "\\lib.dll", strTarget, "/B", "/V");
+
+            Assert.Equal(2, Count(strOutput, "File Skipped due to target having newer Version (/B + /V switch)"));
+            Assert.Equal(new DateTime(2020, 1, 1), File.GetLastWriteTime(strFile));
         }
     }
 }
