@@ -47,7 +47,7 @@ namespace CpNwFile
                 dt = new DataTable();
                 dt.Columns.Add("File", typeof(string));
                 dt.Columns.Add("DTStamp", typeof(DateTime));
-                dt.Columns.Add("Version", typeof(string));
+                dt.Columns.Add("Version", typeof(Version));
             
                 
                 // now that we have the files,  assign initial values to the DataTable
@@ -56,7 +56,7 @@ namespace CpNwFile
                     dr = dt.NewRow();
                     dr["File"] = sItem;
                     dr["DTStamp"] = System.IO.File.GetLastWriteTime(sItem);
-                    dr["Version"] = FileVersionInfo.GetVersionInfo(sItem).FileVersion;
+                    dr["Version"] = GetFileVersion(sItem);
 
                     dt.Rows.Add(dr);
                 }
@@ -95,7 +95,7 @@ namespace CpNwFile
                             Console.WriteLine("File Skipped due to target having newer Date (/B switch)");
                         }
                         else if ((File.Exists(strTTargetFile)) && (strControlSwitches.Contains("/B")) && (strControlSwitches.Contains("/V")) && 
-                                 (string.Compare(FileVersionInfo.GetVersionInfo(strTSourceFile).FileVersion, FileVersionInfo.GetVersionInfo(strTTargetFile).FileVersion, true, CultureInfo.InvariantCulture) <= 0))
+                                 (GetFileVersion(strTSourceFile).CompareTo(GetFileVersion(strTTargetFile)) <= 0))
                         {
                             Console.WriteLine("File Skipped due to target having newer Version (/B + /V switch)");
                         }
@@ -140,6 +140,14 @@ namespace CpNwFile
                     dt = null;
                 }
             }
+        }
+
+
+        static Version GetFileVersion(string strFile)
+        {
+            // Versions compare part by part as numbers, so 1.10 is higher than 1.9
+            FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(strFile);
+            return new Version(fvi.FileMajorPart, fvi.FileMinorPart, fvi.FileBuildPart, fvi.FilePrivatePart);
         }
 
 

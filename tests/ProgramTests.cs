@@ -108,10 +108,11 @@ namespace CpNwFile.Tests
         [Fact]
         public void VersionSwitchCopiesHighestVersion()
         {
-            // 1.0.0.0 with the newer date, 2.9.3 with the older one
+            // 1.0.0.0 with the newest date, then 2.9.3, and 13.0.3 with the oldest, which as text is lowest
             Put("s/a/lib.dll", File.ReadAllBytes(typeof(ProgramTests).Assembly.Location), new DateTime(2021, 1, 1));
-            byte[] arrHigher = File.ReadAllBytes(typeof(Assert).Assembly.Location);
-            Put("s/b/lib.dll", arrHigher, new DateTime(2020, 1, 1));
+            Put("s/b/lib.dll", File.ReadAllBytes(typeof(Assert).Assembly.Location), new DateTime(2020, 1, 1));
+            byte[] arrHigher = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Newtonsoft.Json.dll"));
+            Put("s/c/lib.dll", arrHigher, new DateTime(2019, 1, 1));
 
             string strOutput = Run(strSource + "\\lib.dll", strTarget, "/V");
 
@@ -145,6 +146,15 @@ namespace CpNwFile.Tests
 
             Assert.Equal(2, Count(strOutput, "File Skipped due to target having newer Version (/B + /V switch)"));
             Assert.Equal(new DateTime(2020, 1, 1), File.GetLastWriteTime(strFile));
+
+            // 13.0.3 is higher than the target's 2.9.3
+            byte[] arrHigher = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Newtonsoft.Json.dll"));
+            Put("s/c/lib.dll", arrHigher, new DateTime(2019, 1, 1));
+
+            strOutput = Run(strSource + "\\lib.dll", strTarget, "/B", "/V");
+
+            Assert.Contains("Successful", strOutput);
+            Assert.Equal(arrHigher, File.ReadAllBytes(strFile));
         }
     }
 }
