@@ -188,7 +188,7 @@ namespace CpNwFile
 
                 // process the arguments
                 strSource = args[0];
-                strTarget = args[1];;
+                strTarget = args[1];
 
 
                 // Do we have a closing "\" for the Target Dir
